@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Ookii.Dialogs;
 using System.IO;
 
 public class UI : MonoBehaviour
@@ -212,11 +211,11 @@ public class UI : MonoBehaviour
         {
             
             buttonHolders[i].buttonText.text = buttonname[i];
-            if (startTime[0] != "None")
+            if (startTime[i] != "None")
             {
             buttonHolders[i].startText.text = startTime[i];
             }
-            if (endTime[0] != "None")
+            if (endTime[i] != "None")
             {
             buttonHolders[i].endText.text = endTime[i];
             }
