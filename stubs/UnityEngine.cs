@@ -186,7 +186,7 @@ namespace UnityEngine
     // Kept in a per-user file outside the project, as Unity keeps them; tests set folder to one of their own.
     public static class PlayerPrefs
     {
-        public static string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "unity3d", "HttpMatrix");
+        public static string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "unity3d", "HttpMatrix");
         static string file => Path.Combine(folder, "prefs");
 
         static Dictionary<string, string> Read() => File.Exists(file)
@@ -308,17 +308,17 @@ namespace UnityEngine
                 }
         }
 
-        // Frames at a steady rate while keepRunning says so.
+        // Frames at a steady rate until keepRunning, asked after each frame, says no.
         public static void Run(Func<bool> keepRunning)
         {
             var next = DateTime.Now;
-            while (keepRunning())
+            do
             {
                 Frame();
                 next = next.AddSeconds(1.0 / frameRate);
                 var wait = next - DateTime.Now;
                 if (wait > TimeSpan.Zero) Thread.Sleep(wait);
-            }
+            } while (keepRunning());
         }
     }
 }
