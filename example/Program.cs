@@ -11,7 +11,7 @@ using UnityEngine.UI;
 public static class Scenes
 {
     // The HTTP Matrix screen (UI.cs).
-    public static UI Matrix()
+    public static void Matrix()
     {
         var menu = Add<Canvas>("Menu", null);
         var ui = new GameObject("UI").AddComponent<UI>();
@@ -38,11 +38,10 @@ public static class Scenes
         holder.endText = Add<Text>("End", holder);
         holder.itemImage = Add<Image>("Image", holder);
         Serialize(ui, "buttonPrefab", holder.gameObject);
-        return ui;
     }
 
     // The list screen (UIlist.cs).
-    public static UIlist List()
+    public static void List()
     {
         var canvas = Add<Canvas>("Canvas", null);
         Add<Text>("List", canvas);
@@ -53,7 +52,6 @@ public static class Scenes
         Add<Button>("Button2", canvas).onClick = list.ButtonPress2;
         Add<Button>("Button3", canvas).onClick = list.ButtonPress3;
         Add<Button>("Info", canvas).onClick = list.InfoLink;
-        return list;
     }
 
     static T Add<T>(string name, Component parent) where T : Component, new()

@@ -159,10 +159,9 @@ namespace UnityEngine
     public class Sprite
     {
         public Texture2D texture;
-        public Rect rect;
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect };
+            new Sprite { texture = texture };
     }
 
     public class HeaderAttribute : Attribute
