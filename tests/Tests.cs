@@ -103,8 +103,8 @@ public class MatrixTests : SceneTest
     [Fact]
     public void ClickSendsTheGetsInOrderWithTheirDelaysAndLogsEachUrlAndError()
     {
-        Start(Fan, Block("Door", "None", "None", "None", url + "open", "500", url + "missing", "0"));
-        Scenes.Input("2");
+        Start(Block("Door", "None", "None", "None", url + "open", "500", url + "missing", "0"));
+        Scenes.Input("1");
         Run(5, () => Text("LogText").Contains("404"));
         Assert.Equal(new[] { "/open", "/missing" }, Paths);
         Assert.True(requests.Last().time - requests.First().time >= TimeSpan.FromMilliseconds(500));

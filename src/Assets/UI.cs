@@ -54,11 +54,11 @@ public class UI : MonoBehaviour
         Debug.Log("Button Count = " + numberOfButtonsCount);
         type = new string[numberOfButtonsCount];
         commandnum = new int[numberOfButtonsCount];
-        httpurl = new string[numberOfButtonsCount, numberOfButtonsCount];
+        httpurl = new string[numberOfButtonsCount, 500]; // a command takes two of the 1000 config lines
         buttonname = new string[numberOfButtonsCount];
         imagesNames = new string[numberOfButtonsCount];
         startTime = new string[numberOfButtonsCount];
-        delay = new int[numberOfButtonsCount, numberOfButtonsCount];
+        delay = new int[numberOfButtonsCount, 500];
         endTime = new string[numberOfButtonsCount];
         configfields = new string[1000, 100];
         triggered = true;
@@ -369,11 +369,11 @@ public class UI : MonoBehaviour
         Debug.Log("Button Count = " + numberOfButtonsCount);
         type = new string[numberOfButtonsCount];
         commandnum = new int[numberOfButtonsCount];
-        httpurl = new string[numberOfButtonsCount, numberOfButtonsCount];
+        httpurl = new string[numberOfButtonsCount, 500]; // a command takes two of the 1000 config lines
         buttonname = new string[numberOfButtonsCount];
         imagesNames = new string[numberOfButtonsCount];
         startTime = new string[numberOfButtonsCount];
-        delay = new int[numberOfButtonsCount, numberOfButtonsCount];
+        delay = new int[numberOfButtonsCount, 500];
         endTime = new string[numberOfButtonsCount];
         configfields = new string[1000, 100];
         triggered = true;
