@@ -90,7 +90,7 @@ public class MatrixTests : SceneTest
     {
         File.WriteAllBytes("door.png", Convert.FromBase64String(
             "iVBORw0KGgoAAAANSUhEUgAAAAIAAAADCAAAAACcgYFdAAAAC0lEQVR42mNggAIAAAkAAWj2z04AAAAASUVORK5CYII="));
-        Start(Block("Lights", "None", "None", "None", url + "a", "0"),
+        Start(Block("Lights", "None", "None", "None", url + "a", "0", url + "a", "0", url + "a", "0", url + "a", "0"),
             Block("Door", "door.png", "08:00:00 AM", "09:00:00 PM", url + "b", "0"),
             Block("Fan", "fan.png", "None", "None", url + "c", "0"));
         Assert.Equal(new[] { "Name: Lights", "Start: ", "End: ", "Start: 08:00:00 AM", "End: 09:00:00 PM", "Name: Fan", "Start: ", "End: " },
@@ -103,8 +103,8 @@ public class MatrixTests : SceneTest
     [Fact]
     public void ClickSendsTheGetsInOrderWithTheirDelaysAndLogsEachUrlAndError()
     {
-        Start(Block("Door", "None", "None", "None", url + "open", "500", url + "missing", "0"));
-        Scenes.Input("1");
+        Start(Fan, Block("Door", "None", "None", "None", url + "open", "500", url + "missing", "0"));
+        Scenes.Input("2");
         Run(5, () => Text("LogText").Contains("404"));
         Assert.Equal(new[] { "/open", "/missing" }, Paths);
         Assert.True(requests.Last().time - requests.First().time >= TimeSpan.FromMilliseconds(500));
@@ -197,7 +197,7 @@ public class MatrixTests : SceneTest
         File.WriteAllText("defaultconfig.txt", Block("Lamp", "None", "None", "None", url + "lamp", "0") + Fan);
         Scenes.Input("Refresh");
         Assert.Equal(new[] { "Name: Lamp", "Name: Fan" }, Screen().Where(line => line.StartsWith("Name")));
-        File.WriteAllText("other.txt", Block("TV", "None", "None", "None", url + "tv", "0"));
+        File.WriteAllText("other.txt", Block("TV", "None", "None", "None", url + "tv", "0", url + "tv", "0"));
         Scenes.Input("Path other.txt");
         Assert.Equal(new[] { "Name: TV" }, Screen().Where(line => line.StartsWith("Name")));
     }
