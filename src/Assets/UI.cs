@@ -50,7 +50,7 @@ public class UI : MonoBehaviour
     void Start()
     { 
         #region Declarations
-        numberOfButtonsCount = GetbuttonCount("defaultconfig.txt"); 
+        numberOfButtonsCount = GetbuttonCount(defaultPath); 
         Debug.Log("Button Count = " + numberOfButtonsCount);
         type = new string[numberOfButtonsCount];
         commandnum = new int[numberOfButtonsCount];
@@ -184,7 +184,7 @@ public class UI : MonoBehaviour
 
                 debugstring = "Button cmds ";
                 int.TryParse(configfields[i + 1, column], out commandnum[buttoncounter]);
-                debugstring = debugstring + (commandnum[(buttoncounter)]);
+                debugstring = debugstring + (commandnum[buttoncounter]);
                 buttonname[buttoncounter] = configfields[i + 2, column];
                 imagesNames[buttoncounter] = configfields[i + 3, column];
 
@@ -384,7 +384,7 @@ public class UI : MonoBehaviour
 
         for (int i = 0; i < buttonHolders.Count; i++)
         {
-            Destroy((buttonHolders[i].gameObject));
+            Destroy(buttonHolders[i].gameObject);
         }
         buttonHolders.Clear();
         totalbuttons = 0;
