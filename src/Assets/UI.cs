@@ -188,15 +188,15 @@ public class UI : MonoBehaviour
                 buttonname[buttoncounter] = configfields[i + 2, column];
                 imagesNames[buttoncounter] = configfields[i + 3, column];
 
-                for (int ss = 0; ss < commandnum[buttoncounter]; ss++)
+                for (int cmd = 0; cmd < commandnum[buttoncounter]; cmd++)
                 {
-                    httpurl[buttoncounter, ss] = configfields[i + 4 + (ss * 2), column];
-                    if (httpurl[buttoncounter, ss] == null)
+                    httpurl[buttoncounter, cmd] = configfields[i + 4 + (cmd * 2), column];
+                    if (httpurl[buttoncounter, cmd] == null)
                     {
-                        httpurl[buttoncounter, ss] = string.Empty;
+                        httpurl[buttoncounter, cmd] = string.Empty;
                     }
-                    int.TryParse(configfields[i + 5 + (ss * 2), column],out delay[buttoncounter, ss]);
-                    debugstring = debugstring + " url " + httpurl[buttoncounter, ss];
+                    int.TryParse(configfields[i + 5 + (cmd * 2), column],out delay[buttoncounter, cmd]);
+                    debugstring = debugstring + " url " + httpurl[buttoncounter, cmd];
 
                 }
                 startTime[buttoncounter] = configfields[i + 4 + (commandnum[buttoncounter] * 2), column];
@@ -204,7 +204,7 @@ public class UI : MonoBehaviour
                 buttoncounter = (buttoncounter + 1);
             }
         }
-        InstanctiateButtonsCount(numberOfButtonsCount);
+        InstantiateButtons(numberOfButtonsCount);
          
         Sprite mSprite =null;
         for (int i = 0; i < buttonHolders.Count; i++)
@@ -259,23 +259,23 @@ public class UI : MonoBehaviour
             buttonHolders[i].transform.localScale = Vector3.one;
         }
     }
-    IEnumerator openurl(int comnum)
+    IEnumerator openurl(int buttonnum)
     {
-        Debug.Log(commandnum[comnum]);
+        Debug.Log(commandnum[buttonnum]);
         {
-            for (int bb = 0; bb < commandnum[comnum]; bb++)
+            for (int cmd = 0; cmd < commandnum[buttonnum]; cmd++)
             {
-                WWW www = new WWW(httpurl[comnum, bb]);
-                Debug.Log(httpurl[comnum, bb]);
-                GameObject.Find("LogText").GetComponent<Text>().text = " " + httpurl[comnum, bb] + "\n\n" + GameObject.Find("LogText").GetComponent<Text>().text;
+                WWW www = new WWW(httpurl[buttonnum, cmd]);
+                Debug.Log(httpurl[buttonnum, cmd]);
+                GameObject.Find("LogText").GetComponent<Text>().text = " " + httpurl[buttonnum, cmd] + "\n\n" + GameObject.Find("LogText").GetComponent<Text>().text;
 
                 yield return www;// - await www
 
                Debug.Log(www.error);
                GameObject.Find("LogText").GetComponent<Text>().text = " " + www.error + "\n\n" + GameObject.Find("LogText").GetComponent<Text>().text;
 
-                yield return new WaitForSeconds(delay[comnum, bb] / 1000f);
-                Debug.Log(delay[comnum, bb]/1000);
+                yield return new WaitForSeconds(delay[buttonnum, cmd] / 1000f);
+                Debug.Log(delay[buttonnum, cmd]/1000);
             }
         }
     }
@@ -396,15 +396,15 @@ public class UI : MonoBehaviour
         defaultPath = value;
         Refresh(); 
     }
-    void InstanctiateButtonsCount(int count)
+    void InstantiateButtons(int count)
     {
         Debug.Log("Instantiating count : " + count);
 
         for (int i = 0; i < count; i++)
         {
-            ButtonUiHolder go = Instantiate(buttonPrefab, buttonsSpawnHolder).GetComponent<ButtonUiHolder>();
-            go.id = i;
-            buttonHolders.Add(go);
+            ButtonUiHolder holder = Instantiate(buttonPrefab, buttonsSpawnHolder).GetComponent<ButtonUiHolder>();
+            holder.id = i;
+            buttonHolders.Add(holder);
         }
     }
     public void OnButtonPressedWithID(int value)
