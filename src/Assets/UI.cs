@@ -16,6 +16,7 @@ public class UI : MonoBehaviour
     private string[] buttonname;
     private string[] imagesNames;
     private int[,] delay;
+    private const int maxCommands = 500; // a command takes two of the 1000 config lines
     private string[] startTime;
     private string[] endTime;
     private string configfile;
@@ -54,11 +55,11 @@ public class UI : MonoBehaviour
         Debug.Log("Button Count = " + numberOfButtonsCount);
         type = new string[numberOfButtonsCount];
         commandnum = new int[numberOfButtonsCount];
-        httpurl = new string[numberOfButtonsCount, 500]; // a command takes two of the 1000 config lines
+        httpurl = new string[numberOfButtonsCount, maxCommands];
         buttonname = new string[numberOfButtonsCount];
         imagesNames = new string[numberOfButtonsCount];
         startTime = new string[numberOfButtonsCount];
-        delay = new int[numberOfButtonsCount, 500];
+        delay = new int[numberOfButtonsCount, maxCommands];
         endTime = new string[numberOfButtonsCount];
         configfields = new string[1000, 100];
         triggered = true;
@@ -369,11 +370,11 @@ public class UI : MonoBehaviour
         Debug.Log("Button Count = " + numberOfButtonsCount);
         type = new string[numberOfButtonsCount];
         commandnum = new int[numberOfButtonsCount];
-        httpurl = new string[numberOfButtonsCount, 500]; // a command takes two of the 1000 config lines
+        httpurl = new string[numberOfButtonsCount, maxCommands];
         buttonname = new string[numberOfButtonsCount];
         imagesNames = new string[numberOfButtonsCount];
         startTime = new string[numberOfButtonsCount];
-        delay = new int[numberOfButtonsCount, 500];
+        delay = new int[numberOfButtonsCount, maxCommands];
         endTime = new string[numberOfButtonsCount];
         configfields = new string[1000, 100];
         triggered = true;
